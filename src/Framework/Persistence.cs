@@ -7,7 +7,7 @@ namespace Framework
 {
 	public static class Persistence
 	{
-		public static SqlConnection conn = new SqlConnection("connection string info here");
+		public static SqlConnection conn = new SqlConnection(Environment.GetEnvironmentVariable("FRAMEWORK_CONNECTION"));
 
 
 		///
