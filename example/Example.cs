@@ -1,5 +1,4 @@
 #:project ../src/Framework/Framework.csproj
-// Stores each item=value (item alone: null) for the IP and reads it back
 using static Framework.Persistence;
 
 string id = CreatePersistentStorage(args[0]);

@@ -9,7 +9,6 @@ sessions, items = {}, {}  # id -> expiry time; (id, item) -> value
 
 
 def live(sessionid):
-	"""The location's id while it lives; ValueError for a non-guid"""
 	sid = str(uuid.UUID(sessionid))
 	return sid if sessions.get(sid, 0) > time.time() else None
 
@@ -33,7 +32,6 @@ def p_GetPersistentObjectData(sessionid, sessionitem):
 
 
 def rpc(body):
-	"""Calls the procedure that an RPC message names; rows as one nvarchar(max) column"""
 	data, args = io.BytesIO(body), {}
 	take = lambda form: struct.unpack("<" + form, data.read(struct.calcsize(form)))[0]
 	text = lambda count: data.read(2 * count).decode("utf-16le")

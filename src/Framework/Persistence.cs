@@ -24,6 +24,7 @@ namespace Framework
 				const string sp = "p_NewSession";
 				string sessionid = "";
 
+				SqlConnection conn = new SqlConnection(Persistence.conn.ConnectionString);
 				conn.Open();
 				try
 				{
@@ -65,6 +66,7 @@ namespace Framework
 				const string sp = "p_StorePersistentData";
 				bool ret = false;
 
+				SqlConnection conn = new SqlConnection(Persistence.conn.ConnectionString);
 				conn.Open();
 				try
 				{
@@ -107,6 +109,7 @@ namespace Framework
 				string ret = "";
 				const string sp = "p_GetPersistentObjectData";
 
+				SqlConnection conn = new SqlConnection(Persistence.conn.ConnectionString);
 				conn.Open();
 				try
 				{

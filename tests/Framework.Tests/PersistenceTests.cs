@@ -13,6 +13,7 @@ namespace Framework.Tests
 			string id = CreatePersistentStorage("::1");
 			Assert.True(Guid.TryParse(id, out _));
 			Assert.NotEqual(id, CreatePersistentStorage("::1"));
+			System.Threading.Tasks.Parallel.For(0, 1000, i => CreatePersistentStorage("::1"));
 		}
 
 		[Fact]
